@@ -439,7 +439,8 @@ namespace WinEtherOAM
                     break;
 
                 case 32:
-                    SMDN.Append(Encoding.ASCII.GetString(value));
+                    // sent as 13 bytes padded with NUL
+                    SMDN.Append(Encoding.ASCII.GetString(value).TrimEnd('\0'));
                     break;
             }
             

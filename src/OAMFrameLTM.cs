@@ -17,9 +17,9 @@ namespace WinEtherOAM
 
         static private readonly int LTM_TARGET_MAC_OFFSET = 29; // Target MAC address field
 
-        static private readonly int LTM_TLV_OFFSET = 33; // LTM TLV field (for LTM)
+        static private readonly int LTM_TLV_OFFSET = 35; // LTM TLV field (for LTM)
 
-        static private readonly int LTR_TLV_OFFSET = 23; // LTM TLV field (for LTR)
+        static private readonly int LTR_TLV_OFFSET = 24; // LTM TLV field (for LTR)
 
         public OAMFrameLTM(int ILen, byte[] bytes) :
             base(ILen, bytes)
