@@ -44,16 +44,14 @@ namespace WinEtherOAM
 
             // validate mdn
             if (pkt.MDN_Format != mdnf ||
-                pkt.MDN_Len != mdn.Length ||
-                Encoding.ASCII.GetString(pkt.MDN) != mdn)
+                String.Compare(OAMFrameCCM.CCMConvertMDN(pkt.MDN_Format, pkt.MDN), mdn, true) != 0)
             {
                 state |= 0x08;  // MEP MD mismatch
             }
 
             // validate smdn
             if (pkt.SMDN_Format != smdnf ||
-                pkt.SMDN_Len != smdn.Length ||
-                Encoding.ASCII.GetString(pkt.SMDN) != smdn)
+                String.Compare(OAMFrameCCM.CCMConvertSMDN(pkt.SMDN_Format, pkt.SMDN), smdn, true) != 0)
             {
                 state |= 0x08;  // MEP MA mismatch
             }
