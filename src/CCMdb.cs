@@ -90,7 +90,7 @@ namespace WinEtherOAM
 			this.columnMAC.Text = "MAC Address";
 			this.columnMAC.Width = 110;
 			this.columnMDN.Text = "MDN";
-			this.columnMDN.Width = 110;
+			this.columnMDN.Width = 140;
 			this.columnSMDN.Text = "SMDN";
 			this.columnSMDN.Width = 110;
 			this.columnInterval.Text = "Interval";
