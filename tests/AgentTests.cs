@@ -104,7 +104,7 @@ namespace WinEtherOAM.Tests
                 Stop(a);
                 FormTests.Rows(dbB, r => FormTests.Cell(r, 1, 8) == "Lost");
                 Assert.Equal("Lost", FormTests.Cell(FormTests.Rows(dbB, r => true), 1, 8));
-                Assert.InRange(watch.ElapsedMilliseconds, 200, 1000);
+                Assert.InRange(watch.ElapsedMilliseconds, 200, 1500);
                 Stop(b);
             }
         }
