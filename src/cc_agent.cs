@@ -89,8 +89,8 @@ namespace WinEtherOAM
             OAMFrameCCM oam;
 
             // build CCM destination mac address
-            string maac = "01:80:c2:00:00:3";
-            maac += ccmLevel.ToString();
+            string mac = "01:80:c2:00:00:3";
+            mac += ccmLevel.ToString();
 
             // creat CCMTLV
             List<TLV> ccmTLV = new List<TLV>();
@@ -110,11 +110,11 @@ namespace WinEtherOAM
             {
                 cclen += data.TLVTotalLength;
             }
-            byte[] data1 = new byte[88 + cclen];
+            byte[] frameBytes = new byte[88 + cclen];
 
 
-            oam = new OAMFrameCCM(data1.Length, data1);
-            oam.DestinationHwAddress = maac;
+            oam = new OAMFrameCCM(frameBytes.Length, frameBytes);
+            oam.DestinationHwAddress = mac;
             oam.SourceHwAddress = dev.MacAddress;
             oam.MDLevel = ccmLevel;
             
@@ -186,23 +186,23 @@ namespace WinEtherOAM
                 
                 // 7 byte value given as hex string
                 case 4:
-                    byte[] data2 = new byte[7];
+                    byte[] hexBytes = new byte[7];
                     for (int i = 0; i < 7; i++)
                     {
-                        data2[i] = Convert.ToByte(smdn.Substring(i * 2, 2), 16);
+                        hexBytes[i] = Convert.ToByte(smdn.Substring(i * 2, 2), 16);
                     }
-                    oam.SMDN = data2;
+                    oam.SMDN = hexBytes;
                     break;
 
                 // text string
                 case 32:
-                    byte[] data3 = new byte[13];
+                    byte[] textBytes = new byte[13];
 
                     for (int i = 0; i < smdn.Length; i++)
                     {
-                        data3[i] = (byte)smdn[i];
+                        textBytes[i] = (byte)smdn[i];
                     }
-                    oam.SMDN = data3;
+                    oam.SMDN = textBytes;
                     break;
             }
 
@@ -221,9 +221,7 @@ namespace WinEtherOAM
             }
 
             // validate received packet
-            byte[] data = new byte[packet.PcapHeader.PacketLength];
-            data = packet.Bytes;
-            OAMFrameCCM oam = new OAMFrameCCM(packet.PcapHeader.PacketLength, data);
+            OAMFrameCCM oam = new OAMFrameCCM(packet.PcapHeader.PacketLength, packet.Bytes);
             if (!OAMFrameCCM.isValid(oam))
             {
                 return;
@@ -375,7 +373,7 @@ namespace WinEtherOAM
                     }
 
                     // don't receive my own sent packets
-                    filter = String.Format("not ether src {0} and ", dev.MacAddress.ToString());
+                    filter = String.Format("not ether src {0} and ", dev.MacAddress);
                     dev.PcapSetFilter(filter + "ether proto 0x8902 and ether[15]==1");
                     dev.PcapOnPacketArrival += new Tamir.IPLib.SharpPcap.PacketArrivalEvent(this.OnRecvCCM);
 
