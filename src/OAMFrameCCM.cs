@@ -215,7 +215,7 @@ namespace WinEtherOAM
                 {
                     return;
                 }
-                _bytes[25] = (byte)value;
+                _bytes[MAID_OFFSET + 1] = (byte)value;
             }
         }
 
@@ -354,8 +354,7 @@ namespace WinEtherOAM
         /* Convertion */
         static public string CCMConvertIntervalString(int value)
         {
-            int interval = value;
-            switch (interval)
+            switch (value)
             {
                 case 1:
                     return ("3 1/3ms");
