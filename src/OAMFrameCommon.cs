@@ -122,7 +122,7 @@ namespace WinEtherOAM
         public OAMFrameCommon(int ILen, byte[] bytes) :
             base(ILen, bytes)
         {
-            this.EthernetProtocol = (ushort)0x8902;
+            this.EthernetProtocol = 0x8902;
         }
     }
 }
